@@ -13,10 +13,7 @@ namespace DEVICEMANAGER
         //Data members
         private bool mIsLaserOn = false;
         private string mSensorValue;
-        /// <summary>
-        /// Static and shared, as in the other driver, so creating a new instance replaces the port.
-        /// </summary>
-        static CSerialComm mSerialPort;
+        CSerialComm mSerialPort;
         private byte mByteDelimiter = 0x0D;
 
 

@@ -78,11 +78,7 @@ namespace DEVICEMANAGER
         //Data members
         private bool mIsLaserOn = false;
         private string mSensorValue;
-        /// <summary>
-        /// Static, so every instance shares one port object, and each new instance replaces the
-        /// port the earlier instances were using.
-        /// </summary>
-        static CSerialComm mSerialPort;
+        CSerialComm mSerialPort;
         private byte mByteDelimiter = 0x0D;
         public string port;
         public int baudRate;

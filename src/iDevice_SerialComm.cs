@@ -11,10 +11,7 @@ namespace DEVICEMANAGER
     /// </summary>
     public class CSerialComm
     {
-        /// <summary>
-        /// Static, so constructing any CSerialComm replaces the port used by every other instance.
-        /// </summary>
-        static SerialPort mSerialPort;
+        SerialPort mSerialPort;
 
         //Output message
         private string mErrorMessage;
@@ -42,9 +39,7 @@ namespace DEVICEMANAGER
             }
             catch (Exception e)
             {
-                // A failure while applying settings is not stored in mErrorMessage, so
-                // getLastError may still return an earlier message.
-                string message = e.Message;
+                mErrorMessage = e.Message;
                 return false;
             }
 

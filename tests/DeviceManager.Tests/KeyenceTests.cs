@@ -2,7 +2,7 @@ using DEVICEMANAGER;
 using DEVICEMANAGER.Stubs;
 using Xunit;
 
-// Until each driver keeps its own port, every driver in the process shares one static port.
+// The drivers wait fixed times for their replies, so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace DeviceManager.Tests

@@ -1,4 +1,6 @@
+using System;
 using System.Diagnostics;
+using System.IO.Ports;
 using System.Threading;
 using DEVICEMANAGER;
 using DEVICEMANAGER.Stubs;
@@ -28,6 +30,15 @@ namespace DeviceManager.Tests
                 port.closePort();
             }
         }
+
+        [Fact]
+        public void OpenPortKeepsSettingsError()
+        {
+            string expected = Assert.Throws<ArgumentOutOfRangeException>(() => new SerialPort().BaudRate = 0).Message;
+            CSerialComm port = new CSerialComm();
+            Assert.False(port.openPort(new SCommInfo(9, 0, Parity.None, 8, StopBits.One)));
+            Assert.Equal(expected, port.getLastError());
+        }
     }
 
     public class DeviceTests
@@ -43,6 +54,30 @@ namespace DeviceManager.Tests
                 Assert.False(device.read(out mm));
                 Assert.Equal(0.0, mm);
                 device.disConnect();
+            }
+        }
+
+        [Fact]
+        public void EachDriverReadsItsOwnSensor()
+        {
+            using (SensorStandIn first = new SensorStandIn(32))
+            using (SensorStandIn second = new SensorStandIn(33))
+            {
+                first.Displacement = 1.0;
+                second.Displacement = 2.0;
+                CKeyence_RS1A keyence = new CKeyence_RS1A();
+                Assert.True(keyence.connect(new SCommInfo(32)));
+                CPanasonic_HLG1 panasonic = new CPanasonic_HLG1();
+                Assert.True(panasonic.connect(new SCommInfo(33)));
+
+                double mm;
+                Assert.True(keyence.read(out mm));
+                Assert.Equal(1.0, mm);
+                int um;
+                Assert.True(panasonic.read(out um));
+                Assert.Equal(2000, um);
+                keyence.disConnect();
+                panasonic.disConnect();
             }
         }
     }
