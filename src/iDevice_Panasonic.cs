@@ -149,12 +149,13 @@ namespace DEVICEMANAGER
             pOut = 0;
             //%01#RMD**\r
             writeCommand("%01#RMD**\x0D");
+            System.Threading.Thread.Sleep(20);
 
             string strData = " ";
             string convertedStr = " ";
             
-            // readPort only drains bytes that are already buffered and does not wait, so a reply
-            // that has not fully arrived yet makes this fail.
+            // readPort only drains bytes that are already buffered and does not wait, so the 20 ms
+            // pause gives the sensor time to answer; a reply not fully arrived by then fails.
             if(!mSerialPort.readPort(ref strData, mByteDelimiter))
                 return setError("Failed to read string data");
 
@@ -166,6 +167,7 @@ namespace DEVICEMANAGER
             // reply "%01$RMD+012345**" would yield "+012345", which converts to 12345 including
             // its sign.
             convertedStr = strData.Substring(7, 7);
+            mSensorValue = convertedStr;
 
             try
             {
