@@ -110,9 +110,10 @@ namespace DEVICEMANAGER.Stubs
                     }
                     if (line.Length == 0)
                         continue;
-                    LineReceived?.Invoke(line.ToString());
-                    string reply = answer(line.ToString());
+                    string received = line.ToString();
                     line.Clear();
+                    LineReceived?.Invoke(received);
+                    string reply = answer(received);
                     if (reply != null)
                         Send(reply);
                 }
@@ -150,9 +151,10 @@ namespace DEVICEMANAGER.Stubs
         public static void Main(string[] pArgs)
         {
             ManualResetEventSlim stop = new ManualResetEventSlim();
+            Action<PosixSignalContext> end = pContext => { pContext.Cancel = true; stop.Set(); };
             using (SensorStandIn sensor = new SensorStandIn(int.Parse(pArgs[0])))
-            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, pContext => { pContext.Cancel = true; stop.Set(); }))
-            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, pContext => { pContext.Cancel = true; stop.Set(); }))
+            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, end))
+            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, end))
             {
                 sensor.Displacement = double.Parse(pArgs[1], CultureInfo.InvariantCulture);
                 sensor.LineReceived = Console.WriteLine;
