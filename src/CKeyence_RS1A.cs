@@ -1,6 +1,7 @@
 using System;
 using System.IO.Ports;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace DEVICEMANAGER
 {
@@ -169,9 +170,11 @@ namespace DEVICEMANAGER
                         continue;
                     }
 
-                    // getDbl returns 0.0 if the field has no sign or does not parse, so a
-                    // malformed value still reads as success.
-                    pOut = getDbl();
+                    // getDbl returns NaN if the field has no sign or does not parse.
+                    double value = getDbl();
+                    if (Double.IsNaN(value))
+                        return setError("Fail to convert string to double");
+                    pOut = value;
                     return true;
                 }
                 System.Threading.Thread.Sleep(5);
@@ -202,7 +205,8 @@ namespace DEVICEMANAGER
 
         /// <summary>
         /// Only the first character is removed, so the sign is assumed to be at the start. For
-        /// example, "-01.250" gives -1.25.
+        /// example, "-01.250" gives -1.25. A value with no sign, or one that fails to parse, gives
+        /// NaN.
         /// </summary>
         private double getDbl()
         {
@@ -212,7 +216,7 @@ namespace DEVICEMANAGER
             if (mSensorValue.Contains("+"))
             {
                 strTemp = strTemp.Remove(0, 1);
-                if(Double.TryParse(strTemp, out val))
+                if(Double.TryParse(strTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                 {
                     return val;
                 }
@@ -220,18 +224,19 @@ namespace DEVICEMANAGER
             else if(mSensorValue.Contains("-"))
             {
                 strTemp = strTemp.Remove(0, 1);
-                if (Double.TryParse(strTemp, out val))
+                if (Double.TryParse(strTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                 {
                     return -1 * val;
                 }
             }
 
-            return 0.0;
+            return Double.NaN;
         }
 
         public bool offLaser()
         {
-            writeCommand(CLaserSensorCmd.offLaser);
+            if (!writeCommand(CLaserSensorCmd.offLaser))
+                return false;
             System.Threading.Thread.Sleep(50);
             mIsLaserOn = false;
             return true;
@@ -239,7 +244,8 @@ namespace DEVICEMANAGER
 
         public bool onLaser()
         {
-            writeCommand(CLaserSensorCmd.onLaser);
+            if (!writeCommand(CLaserSensorCmd.onLaser))
+                return false;
             System.Threading.Thread.Sleep(50);
             mIsLaserOn = true;
             return true;
@@ -253,7 +259,7 @@ namespace DEVICEMANAGER
         {
             int pAbsVal = Math.Abs(pVal);
             double mediate = (double)pAbsVal / 1000;
-            string decimalString = mediate.ToString();
+            string decimalString = mediate.ToString(CultureInfo.InvariantCulture);
 
             string[] splitDecimalString = decimalString.Split('.');
             string checkFilledDecimalPointString = "";
@@ -294,12 +300,15 @@ namespace DEVICEMANAGER
             {
                 cmd = "SW,00,067,+00.000\x0D\x0A";
             }
-            // This always returns true. The results of all three writes are ignored.
-            writeCommand(cmd);
+            // Stops at the first write that fails and returns false.
+            if (!writeCommand(cmd))
+                return false;
             System.Threading.Thread.Sleep(100);
-            writeCommand(CLaserSensorCmd.resetShiftCmd);
+            if (!writeCommand(CLaserSensorCmd.resetShiftCmd))
+                return false;
             System.Threading.Thread.Sleep(100);
-            writeCommand(CLaserSensorCmd.setShiftCmd);
+            if (!writeCommand(CLaserSensorCmd.setShiftCmd))
+                return false;
             System.Threading.Thread.Sleep(100);
 
             return true;

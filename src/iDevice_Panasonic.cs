@@ -1,5 +1,6 @@
 using System;
 using System.IO.Ports;
+using System.Globalization;
 
 namespace DEVICEMANAGER
 {
@@ -116,9 +117,13 @@ namespace DEVICEMANAGER
 
             //통신 정상연결 확인 위해 테스트 커맨드 송신 
             int getData;
-            // The result of this test read is ignored, so connect reports success as long as the
-            // port opened, even if the sensor never answers.
-            read(out getData);
+            // If the sensor does not answer the test read, the port is closed again and connect
+            // fails.
+            if (!read(out getData))
+            {
+                disConnect();
+                return false;
+            }
 
             return true;
         }
@@ -227,9 +232,10 @@ namespace DEVICEMANAGER
 
         public bool offLaser()
         {
-            writeCommand(CLaserSensorCmd.offLaser);
+            if (!writeCommand(CLaserSensorCmd.offLaser))
+                return false;
             // The 50 ms pause gives the sensor time to process the command before anything else is
-            // sent. The write result is ignored and the method always returns true.
+            // sent.
             System.Threading.Thread.Sleep(50);
             mIsLaserOn = false;
             return true;
@@ -237,7 +243,8 @@ namespace DEVICEMANAGER
 
         public bool onLaser()
         {
-            writeCommand(CLaserSensorCmd.onLaser);
+            if (!writeCommand(CLaserSensorCmd.onLaser))
+                return false;
             System.Threading.Thread.Sleep(50);
             mIsLaserOn = true;
             return true;
@@ -251,9 +258,7 @@ namespace DEVICEMANAGER
         {
             int pAbsVal = Math.Abs(pVal);
             double mediate = (double)pAbsVal / 1000;
-            // ToString() follows the current culture, so with a comma decimal separator the split
-            // on '.' below finds no fraction part.
-            string decimalString = mediate.ToString();
+            string decimalString = mediate.ToString(CultureInfo.InvariantCulture);
 
             string[] splitDecimalString = decimalString.Split('.');
             string checkFilledDecimalPointString = "";
@@ -299,12 +304,15 @@ namespace DEVICEMANAGER
                 cmd = "SW,00,067,+00.000\x0D\x0A";
             }
             // The order is: write the target value, then run the reset command, then run the set
-            // command, pausing 100 ms after each step.
-            writeCommand(cmd);
+            // command, pausing 100 ms after each step. The first write that fails returns false.
+            if (!writeCommand(cmd))
+                return false;
             System.Threading.Thread.Sleep(100);
-            writeCommand(CLaserSensorCmd.resetShiftCmd);
+            if (!writeCommand(CLaserSensorCmd.resetShiftCmd))
+                return false;
             System.Threading.Thread.Sleep(100);
-            writeCommand(CLaserSensorCmd.setShiftCmd);
+            if (!writeCommand(CLaserSensorCmd.setShiftCmd))
+                return false;
             System.Threading.Thread.Sleep(100);
 
             return true;

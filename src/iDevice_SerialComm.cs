@@ -16,6 +16,8 @@ namespace DEVICEMANAGER
         //Output message
         private string mErrorMessage;
         private bool mIsOpen;
+        // Bytes of a reply whose terminator has not arrived yet, kept for the next readPort call.
+        private List<byte> mReadBuffer = new List<byte>();
 
         public CSerialComm()
         {
@@ -78,6 +80,7 @@ namespace DEVICEMANAGER
                 }
             }
             mIsOpen = false;
+            mReadBuffer.Clear();
             return true;
         }
 
@@ -114,7 +117,7 @@ namespace DEVICEMANAGER
             int count = 0;
             byte res = 0;
             bool errorFlag = true;
-            List<byte> sio_list = new List<byte>();
+            List<byte> sio_list = mReadBuffer;
 
 
             if (mIsOpen)
@@ -132,11 +135,12 @@ namespace DEVICEMANAGER
                     }
                     sio_list.Add(res);
                     count++;
-                    // Stops after more than 10000 bytes without a terminator. errorFlag stays set,
-                    // so " No Data" then overwrites "OverFlow".
+                    // Stops after more than 10000 bytes without a terminator and drops them.
+                    // errorFlag stays set, so " No Data" then overwrites "OverFlow".
                     if (count > 10000)
                     {
                         mErrorMessage = "OverFlow";
+                        sio_list.Clear();
                         break;
                     }
                 }
@@ -149,6 +153,7 @@ namespace DEVICEMANAGER
             }
 
             byte[] byteArray = sio_list.ToArray();
+            sio_list.Clear();
             string tempString = System.Text.Encoding.ASCII.GetString(byteArray);
 
             // A terminator that arrives with nothing before it counts as a failure, so blank lines
@@ -165,7 +170,7 @@ namespace DEVICEMANAGER
         }
 
         /// <summary>
-        /// Returns true even when the port is closed and nothing is sent. Write exceptions are not
+        /// Returns false when the port is closed and nothing is sent. Write exceptions are not
         /// caught here.
         /// </summary>
         public bool writeToPort(byte[] pCmd)
@@ -174,8 +179,10 @@ namespace DEVICEMANAGER
             if (mIsOpen)
             {
                 mSerialPort.Write(pCmd, 0, pCmd.Length);
+                return true;
             }
-            return true;
+            mErrorMessage = "Port not open";
+            return false;
         }
 
         public bool writeToPort(string pCmd)
@@ -183,8 +190,10 @@ namespace DEVICEMANAGER
             if (mIsOpen)
             {
                 mSerialPort.Write(pCmd);
+                return true;
             }
-            return true;
+            mErrorMessage = "Port not open";
+            return false;
         }
 
         public string getLastError()

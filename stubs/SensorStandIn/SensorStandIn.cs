@@ -77,7 +77,7 @@ namespace DEVICEMANAGER.Stubs
 
         public void Send(string pLine)
         {
-            byte[] bytes = Encoding.ASCII.GetBytes(pLine + "\r");
+            byte[] bytes = Encoding.ASCII.GetBytes(pLine);
             write(mMaster, bytes, (IntPtr)bytes.Length);
         }
 
@@ -115,7 +115,7 @@ namespace DEVICEMANAGER.Stubs
                     LineReceived?.Invoke(received);
                     string reply = answer(received);
                     if (reply != null)
-                        Send(reply);
+                        Send(reply + "\r");
                 }
             }
         }

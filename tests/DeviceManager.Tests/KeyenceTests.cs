@@ -1,3 +1,4 @@
+using System.Globalization;
 using DEVICEMANAGER;
 using DEVICEMANAGER.Stubs;
 using Xunit;
@@ -48,7 +49,7 @@ namespace DeviceManager.Tests
                 Assert.True(device.read(out line));
                 Assert.Equal("M0,+01.250", line);
 
-                sensor.Send("ER,M0,01");
+                sensor.Send("ER,M0,01\r");
                 Assert.True(device.read(out mm));
                 Assert.Equal(1.25, mm);
                 device.disConnect();
@@ -61,6 +62,8 @@ namespace DeviceManager.Tests
             using (SensorStandIn sensor = new SensorStandIn(13))
             {
                 sensor.Displacement = 1.25;
+                // A comma decimal culture must not change the values sent or read.
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
                 CKeyence_RS1A device = new CKeyence_RS1A();
                 Assert.True(device.connect(new SCommInfo(13)));
                 double mm;

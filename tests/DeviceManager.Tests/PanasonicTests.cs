@@ -35,7 +35,7 @@ namespace DeviceManager.Tests
             {
                 CPanasonic_HLG1 device = new CPanasonic_HLG1();
                 Assert.True(device.connect(new SCommInfo(42)));
-                sensor.Send(pReply);
+                sensor.Send(pReply + "\r");
                 int um;
                 Assert.False(device.read(out um));
                 Assert.Equal(pError, device.getLastError());

@@ -27,6 +27,14 @@ namespace DeviceManager.Tests
                 while (!port.readPort(ref reply, 0x0D) && stopWatch.ElapsedMilliseconds < 2000)
                     Thread.Sleep(5);
                 Assert.Equal("M0,+01.250", reply);
+
+                sensor.Send("M0,+01");
+                Thread.Sleep(100);
+                Assert.False(port.readPort(ref reply, 0x0D));
+                sensor.Send(".500\r");
+                Thread.Sleep(100);
+                Assert.True(port.readPort(ref reply, 0x0D));
+                Assert.Equal("M0,+01.500", reply);
                 port.closePort();
             }
         }
