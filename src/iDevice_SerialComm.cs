@@ -90,11 +90,9 @@ namespace DEVICEMANAGER
         /// </summary>
         private bool ReadByte(ref byte resp)
         {
-            byte byteRead = 0;
-
             try
             {
-                byteRead = (byte)mSerialPort.ReadByte();
+                resp = (byte)mSerialPort.ReadByte();
 
             }
             catch (Exception e)
@@ -103,8 +101,6 @@ namespace DEVICEMANAGER
                 return false;
             }
 
-
-            resp = byteRead;
 
             return true;
 
@@ -117,7 +113,6 @@ namespace DEVICEMANAGER
             int count = 0;
             byte res = 0;
             bool errorFlag = true;
-            List<byte> sio_list = mReadBuffer;
 
 
             if (mIsOpen)
@@ -133,14 +128,14 @@ namespace DEVICEMANAGER
                         errorFlag = false;
                         break;
                     }
-                    sio_list.Add(res);
+                    mReadBuffer.Add(res);
                     count++;
                     // Stops after more than 10000 bytes without a terminator and drops them.
                     // errorFlag stays set, so " No Data" then overwrites "OverFlow".
                     if (count > 10000)
                     {
                         mErrorMessage = "OverFlow";
-                        sio_list.Clear();
+                        mReadBuffer.Clear();
                         break;
                     }
                 }
@@ -152,8 +147,8 @@ namespace DEVICEMANAGER
                 return false;
             }
 
-            byte[] byteArray = sio_list.ToArray();
-            sio_list.Clear();
+            byte[] byteArray = mReadBuffer.ToArray();
+            mReadBuffer.Clear();
             string tempString = System.Text.Encoding.ASCII.GetString(byteArray);
 
             // A terminator that arrives with nothing before it counts as a failure, so blank lines
