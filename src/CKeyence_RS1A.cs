@@ -83,10 +83,9 @@ namespace DEVICEMANAGER
             //GetPosDec 함수에서 사용되는 값의 단위는 micro meter 
             //read(out double pOut)로 읽히는 숫자는 mm단위 
             //따라서 facor 1000을 곱해줘야 실제 값으로 볼 수 있다.  
-            double temp = doubleData * 1000;
             // The value is truncated toward zero. For example, 1.2345 mm gives 1234.5, which
             // becomes 1234 µm.
-            pOut = (int)temp;
+            pOut = (int)(doubleData * 1000);
 
             return true;
         }
@@ -191,8 +190,7 @@ namespace DEVICEMANAGER
         //데이터 가공 메서드
         private void getSensorValue(string pMsg)
         {
-            string strVal = pMsg;
-            string[] strValArray = strVal.Split(',');
+            string[] strValArray = pMsg.Split(',');
 
             if (strValArray.Length > 1)
                 mSensorValue = strValArray[1];

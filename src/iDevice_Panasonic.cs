@@ -189,8 +189,7 @@ namespace DEVICEMANAGER
         //데이터 가공 메서드
         private void getSensorValue(string pMsg)
         {
-            string strVal = pMsg;
-            string[] strValArray = strVal.Split(',');
+            string[] strValArray = pMsg.Split(',');
 
             if (strValArray.Length > 1)
                 mSensorValue = strValArray[1];
