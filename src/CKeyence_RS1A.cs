@@ -255,21 +255,21 @@ namespace DEVICEMANAGER
         /// </summary>
         public bool setShiftTargetVal(int pVal)
         {
-            int pAbsVal = Math.Abs(pVal);
-            double mediate = (double)pAbsVal / 1000;
+            int absVal = Math.Abs(pVal);
+            double mediate = (double)absVal / 1000;
             string decimalString = mediate.ToString(CultureInfo.InvariantCulture);
 
             string[] splitDecimalString = decimalString.Split('.');
             string checkFilledDecimalPointString = "";
-            string checkFilledIntergerString = "";
+            string checkFilledIntegerString = "";
             if (splitDecimalString.Length < 2 )
             {
                 checkFilledDecimalPointString = ".000\x0D\x0A";
-                checkFilledIntergerString = decimalString;
+                checkFilledIntegerString = decimalString;
             }
             else
             {
-                checkFilledIntergerString = splitDecimalString[0];
+                checkFilledIntegerString = splitDecimalString[0];
                 checkFilledDecimalPointString = "." + splitDecimalString[1] + "\x0D\x0A";
             }
             //첫번째 자릴 채울 문자열 변수 
@@ -278,11 +278,11 @@ namespace DEVICEMANAGER
             if (mediate > 0 && mediate < 10)
             {
                 //0을 첫번째 자리에 붙여서 XX.XXX 형태로 만들기
-                firstDigitFilledDecimalString = "0" + checkFilledIntergerString + checkFilledDecimalPointString;
+                firstDigitFilledDecimalString = "0" + checkFilledIntegerString + checkFilledDecimalPointString;
             }
             else if( mediate >= 10 && mediate < 100)
             {
-                firstDigitFilledDecimalString = checkFilledIntergerString + checkFilledDecimalPointString;
+                firstDigitFilledDecimalString = checkFilledIntegerString + checkFilledDecimalPointString;
             }
 
             string cmd = "";
